@@ -1,0 +1,114 @@
+using Brarovo.Front.Api.CheckBoxCashRegisterUA.Models;
+using Brarovo.Front.Api.CheckBoxCashRegisterUA.Resources;
+using Brarovo.Front.Api.Data.Orders;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
+{
+    internal sealed class PluginModifierHelpers
+    {
+        /// <summary>
+        /// Flattens each root item into one or more Items, so the output count can exceed
+        /// order.Items.
+        /// </summary>
+        internal static IEnumerable<Item> GetOrderItems(IOrder order) => order.Items.SelectMany(CreateOrderItems);
+        /// <summary>
+        /// Products and services give one Item each. Compound items give a primary Item, plus a
+        /// secondary one when SecondaryComponent is set. Any other item type throws
+        /// NotSupportedException, which reaches the caller the first time the sequence is
+        /// enumerated.
+        /// </summary>
+        private static IEnumerable<Item> CreateOrderItems(IOrderRootItem orderItem)
+        {
+            var orderProductItem = orderItem as IOrderProductItem;
+            if (orderProductItem != null)
+            {
+                yield return CreateProductItem(orderProductItem);
+                yield break;
+            }
+
+            var compoundItem = orderItem as IOrderCompoundItem;
+            if (compoundItem != null)
+            {
+                yield return CreateModBePrimaryItem(compoundItem);
+
+                if (compoundItem.SecondaryComponent != null)
+                {
+                    yield return CreateModBeCompoundSecondaryItem(compoundItem);
+                }
+
+                yield break;
+            }
+
+            var serviceItem = orderItem as IOrderServiceItem;
+            if (serviceItem != null)
+            {
+                yield return CreateModBeServiceItem(serviceItem);
+                yield break;
+            }
+            else
+            {
+                throw new NotSupportedException($"{orderItem.GetType().Name} {Language.NotSupported}.");
+            }
+        }
+
+        private static Item CreateProductItem(IOrderProductItem productItem)
+        {
+            // Keeps only free modifiers that carry a commodity mark and whose nomenclature code is
+            // marked. The null checks must run before IsMarked is read.
+            var mods = productItem.AssignedModifiers
+                 .Where(x => x.Product.OuterEconomicActivityNomenclatureCode != null
+                     && x.CommodityMark != null
+                     && x.Product.Price == 0
+                     && x.Product.OuterEconomicActivityNomenclatureCode.IsMarked)
+                 .SelectMany(CreateModifier)
+                 .ToList();
+
+            return CreateItem(productItem.Id, mods);
+        }
+
+        private static Item CreateModBePrimaryItem(IOrderCompoundItem compoundItem)
+        {
+            var comp = compoundItem.PrimaryComponent;
+            var mods = comp.Modifiers
+                .Where(x => x.Product.OuterEconomicActivityNomenclatureCode != null && x.CommodityMark != null &&
+                        x.Product.Price == 0 && x.Product.OuterEconomicActivityNomenclatureCode.IsMarked)
+                .Concat(compoundItem.CommonModifiers)
+                .SelectMany(CreateModifier)
+                .ToList();
+
+            // Keyed by the component product's Id, whereas product and service items use the order
+            // item Id.
+            return CreateItem(comp.Product.Id, mods);
+        }
+
+        private static Item CreateModBeCompoundSecondaryItem(IOrderCompoundItem compoundItem)
+        {
+            var comp = compoundItem.SecondaryComponent;
+            var mods = comp.Modifiers
+                .Where(x => x.Product.OuterEconomicActivityNomenclatureCode != null && x.CommodityMark != null && x.Product.Price == 0 && x.Product.OuterEconomicActivityNomenclatureCode.IsMarked)
+                .SelectMany(CreateModifier)
+                .ToList();
+
+            return CreateItem(comp.Product.Id, mods);
+        }
+
+        private static Item CreateModBeServiceItem(IOrderServiceItem serviceItem)
+        {
+            // Services never carry modifier marks.
+            return CreateItem(serviceItem.Id, new List<Modifier>());
+        }
+
+        private static IEnumerable<Modifier> CreateModifier(IOrderModifierItem mod)
+        {
+            yield return new Modifier(mod.Id, mod.CommodityMark);
+        }
+
+        private static Item CreateItem(Guid productId, List<Modifier> mod)
+        {
+            return new Item(productId, mod);
+        }
+    }
+}

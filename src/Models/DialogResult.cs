@@ -1,0 +1,27 @@
+namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
+{
+    using Enums;
+
+    internal class DialogResult
+    {
+        public bool IsSuccess { get; set; }
+
+        public ChequeDeliveryType ChequeDeliveryType { get; set; }
+
+        public string Result { get; set; }
+
+        /// <summary>
+        /// isResult becomes IsSuccess. matchValue is kept as Result along with the chosen delivery
+        /// type.
+        /// </summary>
+        internal static DialogResult GetResultKeyboardDialog(bool isResult, ChequeDeliveryType chequeDeliveryType, string matchValue)
+        {
+            return new DialogResult
+            {
+                ChequeDeliveryType = chequeDeliveryType,
+                IsSuccess = isResult,
+                Result = matchValue
+            };
+        }
+    }
+}
