@@ -21,13 +21,15 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         internal CheckBoxHttpClient()
         {            
             PluginContext.Log.InfoFormat($"Initializing  CheckBoxHttpClient http client...");
-            // Every new instance sets these again on the shared client. Once a request has been
-            // sent, HttpClient rejects changes to BaseAddress and Timeout, and each call also adds
-            // the headers again.
-            HttpClient.BaseAddress = ServerUrl;
-            HttpClient.Timeout = TimeSpan.FromMinutes(1.0);
-            HttpClient.DefaultRequestHeaders.Add("Accept", "application/json; charset=utf-8");
-            HttpClient.DefaultRequestHeaders.Add("X-License-Key", Token);
+            // The shared client is set up once: after its first request HttpClient rejects changes
+            // to BaseAddress and Timeout.
+            if (HttpClient.BaseAddress == null)
+            {
+                HttpClient.BaseAddress = ServerUrl;
+                HttpClient.Timeout = TimeSpan.FromMinutes(1.0);
+                HttpClient.DefaultRequestHeaders.Add("Accept", "application/json; charset=utf-8");
+                HttpClient.DefaultRequestHeaders.Add("X-License-Key", Token);
+            }
             PluginContext.Log.InfoFormat($"CheckBoxHttpClient initialized");
         }
 

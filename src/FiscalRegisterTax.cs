@@ -5,7 +5,7 @@ using System.Linq;
 using Newtonsoft.Json;
 
 using Brarovo.Front.Api.CheckBoxCashRegisterUA.Resources;
-using Brarovo.Front.Api.CheckBoxCashRegisterUA.Storage;
+using Brarovo.Front.Api.CheckBoxCashRegisterUA.Storages;
 
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Exceptions;
@@ -70,7 +70,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         /// here clears it, so later changes on the service are not picked up until restart.
         /// </summary>
         internal static List<FiscalRegisterTaxItem> InternalTaxesData = new List<FiscalRegisterTaxItem>();
-        private protected static readonly Storage.Storage _storage = new Storage.Storage();
+        private protected static readonly Storage _storage = new Storage(PluginContext.Log);
 
         #endregion
 
@@ -136,11 +136,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
             {
                 PluginContext.Log.InfoFormat("Taxes settings from CheckBox API received successfully");
                 // Only a non-empty successful response overwrites the cached copy.
-                _storage.InsertOrUpdate(new TaxEntity()
-                {
-                    Id = Guid.NewGuid(),
-                    Response = JsonConvert.SerializeObject(responseTask.Result)
-                });
+                _storage.InsertOrUpdateTax(JsonConvert.SerializeObject(responseTask.Result));
             }
             else
             {

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Brarovo.Front.Api.CheckBoxCashRegisterUA.Enums;
 using Brarovo.Front.Api.CheckBoxCashRegisterUA.Extensions;
 using Brarovo.Front.Api.CheckBoxCashRegisterUA.Models;
+using Brarovo.Front.Api.CheckBoxCashRegisterUA.Resources;
 using Brarovo.Front.Api.Data.Brd;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.UI;
@@ -173,6 +174,24 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             }
             PluginContext.Log.DebugInfo($"Finished: result is true");
             return true;
+        }
+
+        /// <summary>
+        /// Asks for the phone number on the keyboard, prefilled with the client's first phone.
+        /// </summary>
+        private static string HandlePhoneNumberInput(IViewManager vm, IClient client)
+        {
+            var initialText = HasClientPhone(client) ? client.Phones.First().Value : string.Empty;
+            return CheckInputResult(vm.ShowKeyboard(Language.EnterNumber, initialText));
+        }
+
+        /// <summary>
+        /// Asks for the e-mail on the keyboard, prefilled with the client's first e-mail.
+        /// </summary>
+        private static string HandleEmailNumberInput(IViewManager vm, IClient client)
+        {
+            var initialText = HasClientEmail(client) ? client.Emails.First().Value : string.Empty;
+            return CheckInputResult(vm.ShowKeyboard(Language.EnterMail, initialText));
         }
 
         private static bool HasClientEmail(IClient client)

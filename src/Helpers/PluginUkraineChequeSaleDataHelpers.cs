@@ -36,7 +36,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             // The item is matched by comparing ProductId with an order item id; when nothing
             // matches, the method returns without sending anything.
             var item = PluginModifierHelpers.GetOrderItems(PluginContext.Operations.TryGetOrderById(ChequeTaskOrderId)).FirstOrDefault(x => x.ProductId == orderItemId);
-            if (item?.Modifiers == null)
+            if (item.Modifiers == null)
                 return;
             foreach (var mods in item.Modifiers)
             {

@@ -4,7 +4,8 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
 
     /// <summary>
     /// Label texts grouped under the ParsedData property names. A list can hold several variants of
-    /// one label, as IdEkv does with two.
+    /// one label, as IdEkv does with two. Within a list, the first label present wins, and matching
+    /// ignores case.
     /// </summary>
     internal static class BankPaymentKeys
     {
@@ -12,6 +13,9 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
         {
             internal static readonly List<string> Com = new List<string>(1) { "КОМІСІЯ:" };
 
+            /// <summary>
+            /// Two spellings of the same label. Keep all variants that the terminals print.
+            /// </summary>
             internal static readonly List<string> IdEkv = new List<string>(2) { "термінал:", "ТЕРМIНАЛ:" };
 
             internal static readonly List<string> IdTerm = new List<string>(1) { "Еквайра:" };

@@ -2,6 +2,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
 {
     using Enums;
 
+    /// <summary>
+    /// Result of an input dialog. Result holds the value the user entered, and IsSuccess tells
+    /// whether it was accepted.
+    /// </summary>
     internal class DialogResult
     {
         public bool IsSuccess { get; set; }

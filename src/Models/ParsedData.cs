@@ -3,10 +3,13 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
     /// <summary>
     /// Immutable after creation and built only through CreateNew. Com is a number while the other
     /// fields are strings, so the check in PaymentCard covers only the seven strings and a zero Com
-    /// still passes.
+    /// still passes. Text fields are empty strings when a label is not found.
     /// </summary>
     internal class ParsedData
     {
+        /// <summary>
+        /// Commission has already been reduced to a number. A missing or unparsable value gives 0.
+        /// </summary>
         internal double Com { get; private set; }
 
         public string IdEkv { get; private set; }

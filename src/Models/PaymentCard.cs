@@ -35,6 +35,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
         [JsonProperty("Rrn")]
         internal string TransactionRrn { get; private set; }
 
+        /// <summary>
+        /// Newtonsoft.Json deserializes through this private constructor by matching parameter
+        /// names to the properties.
+        /// </summary>
         [JsonConstructor]
         private PaymentCard(
             decimal paymentAmount,

@@ -13,6 +13,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
 
         public decimal? CashSum { get; set; }
 
+        /// <summary>
+        /// Both directions go through the shared serialization helpers, so the format must stay the
+        /// same for both.
+        /// </summary>
         public static string SerializeState(VerifierState verifierState) => PluginHelpers.TrySerialize(verifierState);
 
         public static VerifierState DeserializeState(string data) => PluginHelpers.TryDeserialize<VerifierState>(data);
