@@ -707,7 +707,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
             try
             {
-                activeBalance = _storage.GetActiveBalanceById(deviceId).ToActiveBalance();
+                activeBalance = _storage.GetActiveBalanceById(deviceId)?.ToActiveBalance();
             }
             catch (IOException ioe)
             {

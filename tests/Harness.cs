@@ -75,10 +75,18 @@ namespace CheckBoxCashRegisterUA.Tests
             return parts;
         }
 
-        /// <summary>A copy of the factory's default settings with fresh setting objects.</summary>
-        internal static CashRegisterSettings CopySettings(CheckBoxFactory factory, string bankCardsWithDetails = "", bool sendCheque = true)
+        /// <summary>The factory's register, created and started as the host does.</summary>
+        internal static CheckBoxCashRegister StartRegister(Parts parts, string bankCardsWithDetails = "", bool sendCheque = true)
         {
-            var defaults = (CashRegisterSettings)factory.DefaultDeviceSettings;
+            var register = (CheckBoxCashRegister)parts.Factory.Create(Guid.NewGuid(),
+                CopySettings((CashRegisterSettings)parts.Factory.DefaultDeviceSettings, bankCardsWithDetails, sendCheque));
+            register.Start();
+            return register;
+        }
+
+        /// <summary>A copy of the settings with fresh setting objects.</summary>
+        internal static CashRegisterSettings CopySettings(CashRegisterSettings defaults, string bankCardsWithDetails = "", bool sendCheque = true)
+        {
             return new CashRegisterSettings
             {
                 FactoryCode = defaults.FactoryCode,

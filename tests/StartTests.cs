@@ -110,7 +110,7 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Equal(42m, settings.Font0Width.Value);
             Assert.True(Assert.Single(settings.OfdProtocolVersion.Values).IsDefault);
 
-            var register = (CheckBoxCashRegister)factory.Create(Guid.NewGuid(), Harness.CopySettings(factory, "Visa,Expirenza", sendCheque: false));
+            var register = (CheckBoxCashRegister)factory.Create(Guid.NewGuid(), Harness.CopySettings(settings, "Visa,Expirenza", sendCheque: false));
             Assert.Same(register, CheckBoxFactory.CheckCashRegister);
             Assert.Equal("127.0.0.1", register.CheckBoxSettings.IpAddressSetting.Value);
             Assert.Equal(51, register.CheckBoxSettings.ListComPortSetting.Values.Count);
