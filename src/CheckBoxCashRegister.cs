@@ -32,10 +32,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
     internal sealed class CheckBoxCashRegister : ICashRegister
     {
         /// <summary>
-        /// Read once when the instance is created. When the factory, its settings or the value is
-        /// missing, this defaults to true.
+        /// Read from this register's current settings. When the setting or its value is missing,
+        /// this defaults to true.
         /// </summary>
-        private bool _needChangeStateButton = CheckBoxFactory.CheckCashRegister?.CheckBoxSettings?.SendingACheckSetting?.Value ?? true;
+        private bool _needChangeStateButton => CheckBoxSettings?.SendingACheckSetting?.Value ?? true;
 
         #region Constants
 
