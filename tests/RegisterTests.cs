@@ -259,8 +259,8 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Empty(Driver.Receipts);
         }
 
-        [Fact]
-        public void RepeatedCheque_AfterItWentThrough_ReturnsTheEmptyResult_AndPrintsNothing()
+        /// <summary>A cash sale of 100, then its refund (a task with its own id) run with the given context.</summary>
+        private (ICashRegister register, ChequeTask refund) SaleThenRefund(IOperationDataContext refundContext)
         {
             var register = StartWithShift();
             var order = AddOrder();
@@ -268,9 +268,15 @@ namespace CheckBoxCashRegisterUA.Tests
             var refund = Cheque(order, 100, Item("Кава", 100, 1));
             refund.IsRefund = true;
             refund.Id = Guid.NewGuid();
-            var context = new OperationDataContext();
+            Do(register, refund, refundContext);
+            return (register, refund);
+        }
 
-            Do(register, refund, context);
+        [Fact]
+        public void RepeatedCheque_AfterItWentThrough_ReturnsTheEmptyResult_AndPrintsNothing()
+        {
+            var context = new OperationDataContext();
+            var (register, refund) = SaleThenRefund(context);
             var repeated = Do(register, refund, context);
 
             Assert.Equal(2, Driver.Receipts.Count);
@@ -281,13 +287,7 @@ namespace CheckBoxCashRegisterUA.Tests
         [Fact]
         public void RetryCheck_PrintsAgainWhenTheTotalsDidNotMoveByThePayments_AndSkipsWhenNoTotalsWereSaved()
         {
-            var register = StartWithShift();
-            var order = AddOrder();
-            Do(register, Cheque(order, 100, Item("Кава", 100, 1)));
-            var refund = Cheque(order, 100, Item("Кава", 100, 1));
-            refund.IsRefund = true;
-            refund.Id = Guid.NewGuid();
-            Do(register, refund);
+            var (register, refund) = SaleThenRefund(new OperationDataContext());
 
             var unchanged = new OperationDataContext { Data = VerifierState.SerializeState(new VerifierState { TotalIncomeSum = 0, CashSum = 0 }) };
             Do(register, refund, unchanged);
