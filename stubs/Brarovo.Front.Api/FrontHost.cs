@@ -63,8 +63,6 @@ namespace Brarovo.Front.Api.Hosting
 
         public void EnterPaymentScreen(IOrder order) => _navigatingToPaymentScreen.OnNext((order, this));
 
-        public void ChangeCulture(CultureInfo culture, CultureInfo uiCulture) => _cultureChanged.OnNext((culture, uiCulture));
-
         public HostTerminalSettings GetHostTerminalSettings() => TerminalSettings;
 
         public IDisposable RegisterCashRegisterFactory(ICashRegisterFactory factory) =>

@@ -34,8 +34,6 @@ namespace Brarovo.Front.Api.Hosting
                     .Select(TryLoad).Where(a => a != null).ToArray();
                 __result = Find(progId, nearby);
             }
-            if (__result == null && __args.Length > 1 && __args[__args.Length - 1] is true)
-                throw new COMException($"Class not registered: {progId}");
             return false;
         }
 
