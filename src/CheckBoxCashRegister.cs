@@ -152,21 +152,21 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
             PluginHelpers.Debug(PluginContext.Log, chequeTask, nameof(DoCheque));
 
-            // This must run before BeginFiscalOperation. A task retried after its receipt was
-            // already registered then returns an empty result and is not printed twice.
-            if (CheckChequeOperationSuccess(chequeTask, context))
-            {
-                return CreateSkippedDuplicateReceiptResult();
-            }
-
-            CheckStarted();
-
             // 1 opens a return receipt and 0 a sale receipt. Cancellations are printed as returns.
             var chequeType = chequeTask.IsRefund || chequeTask.IsCancellation ? 1 : 0;
             var cashierName = chequeTask.CashierName;
             // A return receipt is keyed by the task's own Id when it has one, otherwise by the
             // order id. A sale is always keyed by the order id.
             var orderId = chequeType == 1 ? chequeTask.Id ?? chequeTask.OrderId : chequeTask.OrderId;
+
+            // This must run before BeginFiscalOperation. A task retried after its receipt was
+            // already registered then returns an empty result and is not printed twice.
+            if (CheckChequeOperationSuccess(chequeTask, orderId, context))
+            {
+                return CreateSkippedDuplicateReceiptResult();
+            }
+
+            CheckStarted();
 
             BeginFiscalOperation(chequeType, cashierName, orderId);
 
@@ -747,17 +747,17 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         /// On a retry of the same task this decides whether the earlier attempt already went
         /// through. The first attempt finds no stored state, saves the current totals into the
         /// operation context and returns false. A later attempt compares the new totals with the
-        /// saved ones and also needs a non-empty receipt text for the task id before it reports
-        /// success.
+        /// saved ones and also needs a non-empty receipt text for the id its receipt was begun with
+        /// (the order id for a sale) before it reports success.
         /// </summary>
-        private bool CheckChequeOperationSuccess(ChequeTask chequeTask, IOperationDataContext operationDataContext)
+        private bool CheckChequeOperationSuccess(ChequeTask chequeTask, Guid receiptId, IOperationDataContext operationDataContext)
         {
             var stateBefore = GetStateBefore(operationDataContext);
             var currentState = GetCurrentState();
 
             if (stateBefore != null)
             {
-                var receiptTextData = FP.GetReceiptTextData(chequeTask.Id.ToString());
+                var receiptTextData = FP.GetReceiptTextData(receiptId.ToString());
                 if (IsChequeOperationSuccessful(chequeTask, stateBefore, currentState)
                     && !string.IsNullOrEmpty(receiptTextData))
                 {

@@ -237,65 +237,71 @@ namespace CheckBoxCashRegisterUA.Tests
         }
 
         [Fact]
-        public void Cheques_AreRefused_WithoutTaxIds_WithUnmappedExternalPayments_OrWithoutRequiredCardDetails()
+        public void Cheques_AreRefused_WithoutTaxIds_WithUnmappedExternalPayments_OrWithoutRequiredCardDetails_AndTheRegisterPrintsOn()
         {
             var register = StartWithShift("Visa");
+            _host.PaymentTypes.Add(new PaymentType { Name = "Glovo", Kind = PaymentTypeKind.External });
             var order = AddOrder();
 
             var noTax = Assert.Throws<PaymentActionFailedException>(() => Do(register, Cheque(order, 20, Item("Кава", 10, 1, taxId: null), Item("Чай", 10, 1, taxId: ""))));
             Assert.Equal($"{Language.FaildeToGetTaxRatesForItems}\nКава,\nЧай,\n{Language.NoDefaultTax}", noTax.Message);
 
-            register = StartWithShift("Visa");
-            _host.PaymentTypes.Add(new PaymentType { Name = "Glovo", Kind = PaymentTypeKind.External });
             var external = Cheque(order, 0, Item("Кава", 10, 1));
             external.CardPayments.Add(new ChequePayment { Name = "Glovo", Sum = 10 });
             var unmapped = Assert.Throws<PaymentActionFailedException>(() => Do(register, external));
             Assert.Equal($"{Language.NoPaymentTypeMapping} Glovo,\n{Language.NecessarilyEquipmentSettingsPayment}", unmapped.Message);
 
-            register = StartWithShift("Visa");
+            register.PrintText(new PrintTextTask { Document = new Document { Markup = new XElement("doc", "Рядок") } }, null, null);
+            Assert.Equal(new[] { "Рядок" }, Driver.Documents.Single());
+
             var noDetails = Cheque(order, 0, Item("Кава", 10, 1));
             noDetails.CardPayments.Add(new ChequePayment { Name = "Visa", Sum = 10, PaymentRegisterId = "2" });
             Assert.Equal(Language.CardInformationMissing, Assert.Throws<PaymentActionFailedException>(() => Do(register, noDetails)).Message);
             Assert.Empty(Driver.Receipts);
+
+            Assert.Equal("1", Do(register, Cheque(order, 10, Item("Кава", 10, 1))).DocumentNumber);
+            Assert.Equal(10m, Driver.Receipts.Single().Payments.Single().Sum);
         }
 
-        /// <summary>A cash sale of 100, then its refund (a task with its own id) run with the given context.</summary>
-        private (ICashRegister register, ChequeTask refund) SaleThenRefund(IOperationDataContext refundContext)
-        {
-            var register = StartWithShift();
-            var order = AddOrder();
-            Do(register, Cheque(order, 100, Item("Кава", 100, 1)));
-            var refund = Cheque(order, 100, Item("Кава", 100, 1));
-            refund.IsRefund = true;
-            refund.Id = Guid.NewGuid();
-            Do(register, refund, refundContext);
-            return (register, refund);
-        }
+        private ChequeTask Sale(decimal sum) => Cheque(AddOrder(), sum, Item("Кава", sum, 1));
 
         [Fact]
         public void RepeatedCheque_AfterItWentThrough_ReturnsTheEmptyResult_AndPrintsNothing()
         {
+            var register = StartWithShift();
+            var sale = Sale(100);
+            sale.Id = Guid.NewGuid();
             var context = new OperationDataContext();
-            var (register, refund) = SaleThenRefund(context);
-            var repeated = Do(register, refund, context);
-
-            Assert.Equal(2, Driver.Receipts.Count);
+            Do(register, sale, context);
+            var repeated = Do(register, sale, context);
+            Assert.Single(Driver.Receipts);
             Assert.Null(repeated.CashSum);
             Assert.Null(repeated.DocumentNumber);
+
+            // A refund is begun with its own id and lowers the totals it is checked by.
+            var refund = Sale(100);
+            refund.IsRefund = true;
+            refund.Id = Guid.NewGuid();
+            var refundContext = new OperationDataContext();
+            Do(register, refund, refundContext);
+            Assert.Null(Do(register, refund, refundContext).DocumentNumber);
+            Assert.Equal(2, Driver.Receipts.Count);
         }
 
         [Fact]
         public void RetryCheck_PrintsAgainWhenTheTotalsDidNotMoveByThePayments_AndSkipsWhenNoTotalsWereSaved()
         {
-            var (register, refund) = SaleThenRefund(new OperationDataContext());
+            var register = StartWithShift();
+            var sale = Sale(100);
+            Do(register, sale);
 
-            var unchanged = new OperationDataContext { Data = VerifierState.SerializeState(new VerifierState { TotalIncomeSum = 0, CashSum = 0 }) };
-            Do(register, refund, unchanged);
-            Assert.Equal(3, Driver.Receipts.Count);
+            var unchanged = new OperationDataContext { Data = VerifierState.SerializeState(new VerifierState { TotalIncomeSum = 100, CashSum = 100 }) };
+            Do(register, sale, unchanged);
+            Assert.Equal(2, Driver.Receipts.Count);
 
             var unknown = new OperationDataContext { Data = VerifierState.SerializeState(new VerifierState()) };
-            Assert.Null(Do(register, refund, unknown).DocumentNumber);
-            Assert.Equal(3, Driver.Receipts.Count);
+            Assert.Null(Do(register, sale, unknown).DocumentNumber);
+            Assert.Equal(2, Driver.Receipts.Count);
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 // Stand-in for the CheckBox fiscal driver, a COM object (ProgID "Checkbox.FiscalPrinter") that drives a fiscal
 // register; no driver or register is available here. It keeps what a register keeps and answers from what it was
 // sent: port, shift, the receipt being built, finished receipts by id, cash in the drawer and the shift's counters.
-// A command out of order returns false and sets LastError and LastErrorText.
+// A command out of order returns false and sets LastError and LastErrorText. Beginning a receipt or a non-fiscal
+// document drops an unfinished fiscal receipt, as the plug-in never cancels one.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -72,7 +73,7 @@ namespace CheckBox.FiscalDriver
 
         public bool beginFiscalReceiptById(int receiptType, string cashierName, string id)
         {
-            if (!Shift() || !Check(_open == null, 5, "A receipt is already open"))
+            if (!Shift())
                 return false;
             _open = new Receipt { Id = id, IsReturn = receiptType != ReceiptSale, Cashier = cashierName };
             return Ok();
@@ -159,8 +160,9 @@ namespace CheckBox.FiscalDriver
 
         public bool beginNonFiscal()
         {
-            if (!Port() || !Check(_open == null && _nonFiscal == null, 5, "A document is already open"))
+            if (!Port() || !Check(_nonFiscal == null, 5, "A document is already open"))
                 return false;
+            _open = null;
             _nonFiscal = new List<string>();
             return Ok();
         }
