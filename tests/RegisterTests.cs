@@ -54,6 +54,8 @@ namespace CheckBoxCashRegisterUA.Tests
             CashPayments = cash > 0 ? new List<ChequePayment> { new ChequePayment { Name = "Готівка", Sum = cash } } : new List<ChequePayment>()
         };
 
+        private ChequeTask Sale(decimal sum) => Cheque(AddOrder(), sum, Item("Кава", sum, 1));
+
         private CashRegisterResult Do(ICashRegister register, ChequeTask task, IOperationDataContext context = null) =>
             register.DoCheque(task, _host.ViewManager, context ?? new OperationDataContext(), _host);
 
@@ -263,8 +265,6 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Equal(10m, Driver.Receipts.Single().Payments.Single().Sum);
         }
 
-        private ChequeTask Sale(decimal sum) => Cheque(AddOrder(), sum, Item("Кава", sum, 1));
-
         [Fact]
         public void RepeatedCheque_AfterItWentThrough_ReturnsTheEmptyResult_AndPrintsNothing()
         {
@@ -310,7 +310,7 @@ namespace CheckBoxCashRegisterUA.Tests
             var register = StartWithShift();
             var empty = register.GetCashRegisterData();
             Assert.Equal("0", empty.DocumentNumber);
-            Do(register, Cheque(AddOrder(), 60, Item("Кава", 60, 1)));
+            Do(register, Sale(60));
             register.DoPayIn(new PayInTask { Sum = 40 }, null, null);
 
             var data = register.GetCashRegisterData();

@@ -111,7 +111,6 @@ namespace CheckBox.FiscalDriver
         {
             if (!Receipt())
                 return false;
-            _open.Adjustments += sum;
             _open.Lines.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1:0.00}", text, sum));
             return Ok();
         }
@@ -325,7 +324,6 @@ namespace CheckBox.FiscalDriver
         public bool PrintedOnPaper { get; set; }
         public string Phone { get; set; }
         public string Email { get; set; }
-        public double Adjustments { get; set; }
         public string Text { get; set; }
         public List<string> Lines { get; } = new List<string>();
         public List<string> Codes { get; } = new List<string>();
