@@ -19,7 +19,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         /// Serves as both factory code and description, so changing it changes the code that
         /// identifies the device type.
         /// </summary>
-        private const string CashRegisterName = "CheckBox CashRegister (UA)";
+        internal const string CashRegisterName = "CheckBox CashRegister (UA)";
         
         private readonly ChequeOperationService _chequeOperationService;
         private readonly PaperReceiptPrintButton _paperReceiptPrintButton;

@@ -49,13 +49,16 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 chequeOperationService: _chequeOperationService, 
                 fiscalChequeButtonHelper: _fiscalChequeButtonHelper);
 
-            var checkBoxFactory = new CheckBoxFactory(
-                chequeOperationService: _chequeOperationService, 
-                fiscalChequeButtonHelper: _fiscalChequeButtonHelper, 
-                paperReceiptPrintButton: _paperReceiptPrintButton);
+            CheckBoxFactory checkBoxFactory;
 
             try
             {
+                // Built inside the try, so an unreadable payment type file is handled as a failed registration.
+                checkBoxFactory = new CheckBoxFactory(
+                    chequeOperationService: _chequeOperationService, 
+                    fiscalChequeButtonHelper: _fiscalChequeButtonHelper, 
+                    paperReceiptPrintButton: _paperReceiptPrintButton);
+
                 // Each registration result is kept so Dispose can release it. Items added before a
                 // failure stay in the list even when the plugin shuts down.
                 subscriptions.Add(PluginContext.Notifications.NavigatingToPaymentScreen
@@ -79,7 +82,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
             }
             catch (PaymentSystemRegistrationException registrationException)
             {
-                PluginContext.Log.WarnFormat("CheckBoxPlugin.ctor :: '{0}' wasn't registered. Reason: {1}", checkBoxFactory.FactoryCode, registrationException.Message);
+                PluginContext.Log.WarnFormat("CheckBoxPlugin.ctor :: '{0}' wasn't registered. Reason: {1}", CheckBoxFactory.CashRegisterName, registrationException.Message);
                 PluginContext.Shutdown();
                 return;
             }

@@ -104,13 +104,13 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         {
             foreach (var tax in externalFiscalRegisterTaxes)
             {
-                // Every service tax is marked as VAT. The stored rate is the sum of the base and
-                // extra rates with missing parts taken as zero, e.g. 20 and 5 give 25, and null
-                // and 5 give 5.
+                // A service tax is marked as VAT unless its no_vat flag is set. The stored rate is
+                // the sum of the base and extra rates with missing parts taken as zero, e.g. 20 and
+                // 5 give 25, and null and 5 give 5.
                 InternalTaxesData.Add(new FiscalRegisterTaxItem(
                     fiscalCode: tax.Code.ToString(),
-                    isVAT: true,
-                    isNoVAT: false,
+                    isVAT: !tax.NoVAT,
+                    isNoVAT: tax.NoVAT,
                     rate: tax.Rate.GetValueOrDefault() + tax.ExtraRate.GetValueOrDefault(),
                     label: $"{tax.Label} (Код: {tax.Code}, Літера: {tax.Symbol})"
                 ));

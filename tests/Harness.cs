@@ -39,7 +39,7 @@ namespace CheckBoxCashRegisterUA.Tests
         {
             Directory.CreateDirectory(DataFolder);
             File.WriteAllText(TaxesFile, "[{\"id\":\"a1\",\"code\":1,\"label\":\"ПДВ\",\"symbol\":\"А\",\"rate\":20.0,\"extra_rate\":null,\"included\":true,\"created_at\":\"2024-01-10T09:00:00Z\",\"no_vat\":false}," +
-                "{\"id\":\"a2\",\"code\":2,\"label\":\"Акциз\",\"symbol\":\"Б\",\"rate\":20.0,\"extra_rate\":5.0,\"included\":true,\"created_at\":\"2024-01-10T09:00:00Z\",\"no_vat\":false}]");
+                "{\"id\":\"a2\",\"code\":2,\"label\":\"Акциз\",\"symbol\":\"Б\",\"rate\":20.0,\"extra_rate\":5.0,\"included\":true,\"created_at\":\"2024-01-10T09:00:00Z\",\"no_vat\":true}]");
             return new TaxServer(18089, TaxesFile, "test-key");
         }
 

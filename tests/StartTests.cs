@@ -61,10 +61,12 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Equal(new[] { "1", "2" }, fromApi.Select(t => t.FiscalCode));
             Assert.Equal(new[] { 20m, 25m }, fromApi.Select(t => t.Rate));
             Assert.Equal("Акциз (Код: 2, Літера: Б)", fromApi[1].Label);
+            Assert.Equal(new[] { true, false }, fromApi.Select(t => t.IsVAT));
+            Assert.Equal(new[] { false, true }, fromApi.Select(t => t.IsNoVAT));
 
             Harness.ForgetTaxes(database: false);
             var saved = Harness.LoadTaxes();
-            Assert.Equal(fromApi.Select(t => t.Label), saved.Select(t => t.Label));
+            Assert.Equal(fromApi.Select(t => $"{t.Label} {t.IsNoVAT}"), saved.Select(t => $"{t.Label} {t.IsNoVAT}"));
             Assert.Empty(host.ErrorMessages);
 
             Harness.ForgetTaxes();
@@ -76,7 +78,7 @@ namespace CheckBoxCashRegisterUA.Tests
         [Fact]
         public void PaymentTypes_AreBuiltIn_OrReadFromTheConfigFile_AndAnUnreadableFileAbortsTheStart()
         {
-            Harness.StartHost();
+            var host = Harness.StartHost();
             var builtIn = ((CashRegisterSettings)Harness.CreateParts().Factory.DefaultDeviceSettings).FiscalRegisterPaymentTypes;
             Assert.Equal(new[] { "1:Готівка", "2:Банківські картки", "3:Безготівковий розрахунок" }, builtIn.Select(p => $"{p.Id}:{p.Name}"));
 
@@ -89,6 +91,10 @@ namespace CheckBoxCashRegisterUA.Tests
 
                 File.WriteAllText(file, "{\"driver\": [");
                 Assert.Throws<PaymentSystemRegistrationException>(() => Harness.CreateParts());
+                var plugin = new CheckBoxPlugin();
+                Assert.Contains(host.Log.Lines, line => line.StartsWith("WARN") && line.Contains("wasn't registered"));
+                Assert.True(host.IsShutDown);
+                plugin.Dispose();
                 Settings.Default["CheckBoxConfigPath"] = Path.Combine(Harness.DataFolder, "missing.json");
                 Assert.Throws<PaymentSystemRegistrationException>(() => CheckBoxSettings.GetFiscalRegisterPaymentTypes());
             }
