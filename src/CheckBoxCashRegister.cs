@@ -168,45 +168,55 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
             CheckStarted();
 
-            BeginFiscalOperation(chequeType, cashierName, orderId);
-
-            ExecuteCommand(() => FP.printHeader(PrintHelpers.GetBeforePrintHeader(chequeTask)));
-
-            var beforePrintHeader = PrintHelpers.TryGetHeader(chequeTask.TextBeforeCheque);
-            PrintAdditionalInformation(beforePrintHeader);
-
-            ProceedSales(chequeTask.Sales, chequeTask.OrderId);
-
-            PrintTotals(chequeTask);
-
-            // A cheque with no prepayment ids but a positive prepayment sum settles an earlier
-            // prepayment. The full cost is then printed as the result sum plus all item discounts,
-            // for example 80 + 20 = 100.
-            if (IsFinalCheckIncludePrepayment(chequeTask))
+            // When any step of the receipt fails, the port opened for it is released before the
+            // error goes on; the unfinished receipt is not closed.
+            try
             {
-                decimal cost = chequeTask.ResultSum + chequeTask.Sales.Sum(x => x.DiscountSum ?? 0);
-                XElement saleHeader = new XElement("left", $"{Language.TotalCostPerCheck}\t\t{cost}");
-                PrintAdditionalInformation(saleHeader);
+                BeginFiscalOperation(chequeType, cashierName, orderId);
+
+                ExecuteCommand(() => FP.printHeader(PrintHelpers.GetBeforePrintHeader(chequeTask)));
+
+                var beforePrintHeader = PrintHelpers.TryGetHeader(chequeTask.TextBeforeCheque);
+                PrintAdditionalInformation(beforePrintHeader);
+
+                ProceedSales(chequeTask.Sales, chequeTask.OrderId);
+
+                PrintTotals(chequeTask);
+
+                // A cheque with no prepayment ids but a positive prepayment sum settles an earlier
+                // prepayment. The full cost is then printed as the result sum plus all item discounts,
+                // for example 80 + 20 = 100.
+                if (IsFinalCheckIncludePrepayment(chequeTask))
+                {
+                    decimal cost = chequeTask.ResultSum + chequeTask.Sales.Sum(x => x.DiscountSum ?? 0);
+                    XElement saleHeader = new XElement("left", $"{Language.TotalCostPerCheck}\t\t{cost}");
+                    PrintAdditionalInformation(saleHeader);
+                }
+
+                var footer = PrintHelpers.TryGetFooter(chequeTask.OrderId, chequeTask.TextAfterCheque);
+                PrintAdditionalInformation(footer);
+
+                _chequeOperationService.ProcessFiscalChequeOutput(FP);
+
+                // Reset the fiscal cheque button only when the sending-cheque setting is on.
+                if (_needChangeStateButton)
+                {
+                    _fiscalChequeButtonHelper.InitDefault();
+                }
+
+                // Сохраняем номер предоплаты, чтобы в последующем была возможность сделать возврат.
+                if (chequeTask.PrepaymentIds.Any() && !chequeTask.IsRefund)
+                {
+                    PluginContext.Operations.AddOrUpdateCustomData($"PrepaymentPastNumber{chequeTask.PrepaymentIds.FirstOrDefault()}", $"{chequeTask.OrderNumber}"); ;
+                }
+
+                EndFiscalOperation();
             }
-
-            var footer = PrintHelpers.TryGetFooter(chequeTask.OrderId, chequeTask.TextAfterCheque);
-            PrintAdditionalInformation(footer);
-
-            _chequeOperationService.ProcessFiscalChequeOutput(FP);
-
-            // Reset the fiscal cheque button only when the sending-cheque setting is on.
-            if (_needChangeStateButton)
+            catch
             {
-                _fiscalChequeButtonHelper.InitDefault();
+                FP.stop();
+                throw;
             }
-
-            // Сохраняем номер предоплаты, чтобы в последующем была возможность сделать возврат.
-            if (chequeTask.PrepaymentIds.Any() && !chequeTask.IsRefund)
-            {
-                PluginContext.Operations.AddOrUpdateCustomData($"PrepaymentPastNumber{chequeTask.PrepaymentIds.FirstOrDefault()}", $"{chequeTask.OrderNumber}"); ;
-            }
-
-            EndFiscalOperation();
 
             PluginHelpers.Debug(PluginContext.Log, $"CheckBox.DoCheque {DeviceId} ({DeviceName}):: finished.");
 
@@ -697,6 +707,12 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 PluginContext.Log.Error("CheckBox.GetShiftInfoSchema", cex);
                 throw new PaymentActionFailedException(cex.Message);
             }
+            catch (Exception)
+            {
+                // Any other failure of the driver releases the port before it goes on.
+                FP.stop();
+                throw;
+            }
 
             return result;
         }
@@ -777,13 +793,13 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
         /// <summary>
         /// Expected diffs are taken from the cash payments and from cash plus card payments. For a
-        /// refund they are negated, because a refund lowers the totals.
+        /// refund or a cancellation they are negated, because its return receipt lowers the totals.
         /// </summary>
         private bool IsChequeOperationSuccessful(ChequeTask chequeTask, VerifierState stateBefore, VerifierState currentState)
         {
             var cashSum = chequeTask.CashPayments.Sum(item => item.Sum);
             var totalIncomeSum = chequeTask.CashPayments.Sum(item => item.Sum) + chequeTask.CardPayments.Sum(item => item.Sum);
-            if (chequeTask.IsRefund)
+            if (chequeTask.IsRefund || chequeTask.IsCancellation)
             {
                 cashSum = -cashSum;
                 totalIncomeSum = -totalIncomeSum;
@@ -914,7 +930,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
             }
 
             this.isLanConnection =
-                this.CheckBoxSettings.DeviceConnectionChoiceSetting?.Values?.FirstOrDefault(dc => dc.IsDefault)?.IsDefault ?? true;
+                this.CheckBoxSettings.DeviceConnectionChoiceSetting?.Values?.FirstOrDefault(dc => dc.IsDefault)?.Name?.Equals("LAN") ?? true;
             this.ipAddr = this.CheckBoxSettings.IpAddressSetting.Value;
             this.port = (int)this.CheckBoxSettings.IpPortSettings.Value;
 
@@ -1228,7 +1244,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
                 // The error code in the exception is LastError as read above, or 0 if that read
                 // failed.
-                throw new DeviceException(lastError, string.Format("Команда не выполнена. {0}", (object)FP.LastErrorText));
+                throw new DeviceException(lastError, string.Format("Команда не выполнена. {0}", (object)lastErrorText));
             }
 
             PluginHelpers.Debug(PluginContext.Log, "CheckBox.ExecuteCommand (" + actionName + ") :: finished");
@@ -1281,8 +1297,9 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         }
 
         /// <summary>
-        /// The port is opened here and stays open until EndFiscalOperation, so all item and payment
-        /// commands in between run over the same session.
+        /// The port is opened here and stays open until EndFiscalOperation, or until DoCheque
+        /// releases it after a failure, so all item and payment commands in between run over the
+        /// same session.
         /// </summary>
         private void BeginFiscalOperation(int chequeType, string cashierName, Guid orderId)
         {
@@ -1442,6 +1459,8 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 catch (Exception exc) when (exc is DeviceException)
                 {
                     PluginContext.Log.Error("NonFiscalCommand", exc);
+                    // The command was refused: the port opened above is released all the same.
+                    FP.stop();
                     throw;
                 }
             });

@@ -68,7 +68,7 @@ namespace CheckBoxCashRegisterUA.Tests
             register.Start();
             var driver = Driver;
             ((ICashRegister)register).DoOpenSession(new OpenSessionTask(), null, null);
-            Assert.Equal("127.0.0.1:13000", driver.Connection);
+            Assert.Equal("COM0@115200", driver.Connection);
             Assert.Equal(State.Started, register.GetDeviceInfo().State);
 
             var same = Harness.CopySettings((CashRegisterSettings)register.GetDeviceInfo().Settings);
@@ -78,6 +78,8 @@ namespace CheckBoxCashRegisterUA.Tests
 
             var changed = Harness.CopySettings(same);
             changed.Settings.OfType<DeviceStringSetting>().Single(s => s.Name == "IpAddressSetting").Value = "127.0.0.2";
+            foreach (var choice in changed.Settings.OfType<DeviceCustomEnumSetting>().Single(s => s.Name == "DeviceConnectionChoiceSetting").Values)
+                choice.IsDefault = choice.Name == "LAN";
             register.Setup(changed);
             Assert.NotSame(driver, Driver);
             Driver.openPortEx("127.0.0.1", 1);
@@ -137,7 +139,14 @@ namespace CheckBoxCashRegisterUA.Tests
                 Product = new Product { Price = 0, OuterEconomicActivityNomenclatureCode = new NomenclatureCode { IsMarked = true } }
             };
             var productItem = new OrderProductItem { AssignedModifiers = { markedModifier } };
+            var markedFree = new Product { Price = 0, OuterEconomicActivityNomenclatureCode = new NomenclatureCode { IsMarked = true } };
+            var pizza = new OrderCompoundItem
+            {
+                PrimaryComponent = new CompoundItemComponent { Product = new Product(), Modifiers = { new OrderModifierItem { CommodityMark = "HALF-MARK", Product = markedFree } } },
+                CommonModifiers = { new OrderModifierItem { Product = markedFree }, new OrderModifierItem { CommodityMark = "PAID-MARK", Product = new Product { Price = 5, OuterEconomicActivityNomenclatureCode = markedFree.OuterEconomicActivityNomenclatureCode } } }
+            };
             order.Items.Add(productItem);
+            order.Items.Add(pizza);
             order.ExternalData["fiscalData"] = "[{\"key\":\"Офіціант\",\"value\":\"Оля\"}]";
 
             var coffee = Item("Кава", 50, 2);
@@ -147,9 +156,12 @@ namespace CheckBoxCashRegisterUA.Tests
             cake.TaricCode = "1905";
             cake.OrderItemIds.Add(productItem.Id);
             cake.UkraineChequeSaleData = new UkraineChequeSaleData { ContainerBarcode = "4820000000001", MarkingCodes = { "SALE-MARK" } };
+            var pizzaSale = Item("Піца", 20, 1);
+            pizzaSale.OrderItemIds.Add(pizza.Id);
+            pizzaSale.UkraineChequeSaleData = new UkraineChequeSaleData();
             var noSum = Item("Пакет", 0, 1);
             var noPrice = new ChequeSale { Name = "Без ціни", Sum = 3, Amount = 1, TaxId = "1" };
-            var task = Cheque(order, 100, coffee, cake, noSum, noPrice);
+            var task = Cheque(order, 100, coffee, cake, pizzaSale, noSum, noPrice);
             task.CardPayments.Add(new ChequePayment { Name = "Visa", Sum = 75, PaymentRegisterId = "2" });
             task.TextBeforeCheque = new Document { Markup = new XElement("doc", new XElement("f0", "Ласкаво просимо")) };
 
@@ -161,8 +173,8 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Equal("Cashier", receipt.Cashier);
             Assert.Equal($"{Language.TableNumber} 5 {Language.OrderNumber} 42", receipt.Lines[0]);
             Assert.Contains("Ласкаво просимо", receipt.Lines);
-            Assert.Equal(new[] { "Кава:-10:0:1", "Торт:5:0:2" }, receipt.Items.Select(i => $"{i.Name}:{i.DiscountSum}:{i.DiscountPercent}:{i.TaxId}"));
-            Assert.Equal(new[] { "Barcode:4820000000001", "Excise:SALE-MARK", "Excise:MOD-MARK", "UKTZED:1905" }, receipt.Codes);
+            Assert.Equal(new[] { "Кава:-10:0:1", "Торт:5:0:2", "Піца:0:0:1" }, receipt.Items.Select(i => $"{i.Name}:{i.DiscountSum}:{i.DiscountPercent}:{i.TaxId}"));
+            Assert.Equal(new[] { "Barcode:4820000000001", "Excise:SALE-MARK", "Excise:MOD-MARK", "UKTZED:1905", "Excise:HALF-MARK" }, receipt.Codes);
             Assert.Equal(new[] { "0:100", "2:75" }, receipt.Payments.Select(p => $"{p.PaymentType}:{p.Sum:0.##}"));
             Assert.Equal("Офіціант: Оля", receipt.Lines.Last());
             Assert.True(receipt.PrintedOnPaper);
@@ -178,6 +190,12 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Equal(refund.Id.ToString(), Driver.Receipts[1].Id);
             Assert.Equal(0m, afterRefund.CashSum);
             Assert.Equal(75m, afterRefund.TotalIncomeSum);
+
+            // An order the host no longer has: the sale's own codes are still sent.
+            var unknownOrder = Cheque(new Order(), 10, Item("Вода", 10, 1));
+            unknownOrder.Sales[0].UkraineChequeSaleData = new UkraineChequeSaleData { MarkingCodes = { "WATER-MARK" } };
+            Do(register, unknownOrder);
+            Assert.Equal(new[] { "Excise:WATER-MARK" }, Driver.Receipts.Last().Codes);
         }
 
         [Fact]
@@ -247,11 +265,13 @@ namespace CheckBoxCashRegisterUA.Tests
 
             var noTax = Assert.Throws<PaymentActionFailedException>(() => Do(register, Cheque(order, 20, Item("Кава", 10, 1, taxId: null), Item("Чай", 10, 1, taxId: ""))));
             Assert.Equal($"{Language.FaildeToGetTaxRatesForItems}\nКава,\nЧай,\n{Language.NoDefaultTax}", noTax.Message);
+            Assert.False(Driver.PortOpen);
 
             var external = Cheque(order, 0, Item("Кава", 10, 1));
             external.CardPayments.Add(new ChequePayment { Name = "Glovo", Sum = 10 });
             var unmapped = Assert.Throws<PaymentActionFailedException>(() => Do(register, external));
             Assert.Equal($"{Language.NoPaymentTypeMapping} Glovo,\n{Language.NecessarilyEquipmentSettingsPayment}", unmapped.Message);
+            Assert.False(Driver.PortOpen);
 
             register.PrintText(new PrintTextTask { Document = new Document { Markup = new XElement("doc", "Рядок") } }, null, null);
             Assert.Equal(new[] { "Рядок" }, Driver.Documents.Single());
@@ -260,6 +280,7 @@ namespace CheckBoxCashRegisterUA.Tests
             noDetails.CardPayments.Add(new ChequePayment { Name = "Visa", Sum = 10, PaymentRegisterId = "2" });
             Assert.Equal(Language.CardInformationMissing, Assert.Throws<PaymentActionFailedException>(() => Do(register, noDetails)).Message);
             Assert.Empty(Driver.Receipts);
+            Assert.False(Driver.PortOpen);
 
             Assert.Equal("1", Do(register, Cheque(order, 10, Item("Кава", 10, 1))).DocumentNumber);
             Assert.Equal(10m, Driver.Receipts.Single().Payments.Single().Sum);
@@ -278,14 +299,19 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Null(repeated.CashSum);
             Assert.Null(repeated.DocumentNumber);
 
-            // A refund is begun with its own id and lowers the totals it is checked by.
-            var refund = Sale(100);
-            refund.IsRefund = true;
-            refund.Id = Guid.NewGuid();
-            var refundContext = new OperationDataContext();
-            Do(register, refund, refundContext);
-            Assert.Null(Do(register, refund, refundContext).DocumentNumber);
-            Assert.Equal(2, Driver.Receipts.Count);
+            // A refund, or a cancellation printed as one, is begun with its own id and lowers the
+            // totals it is checked by.
+            foreach (var cancellation in new[] { false, true })
+            {
+                var refund = Sale(100);
+                refund.IsRefund = !cancellation;
+                refund.IsCancellation = cancellation;
+                refund.Id = Guid.NewGuid();
+                var refundContext = new OperationDataContext();
+                Do(register, refund, refundContext);
+                Assert.Null(Do(register, refund, refundContext).DocumentNumber);
+            }
+            Assert.Equal(3, Driver.Receipts.Count);
         }
 
         [Fact]

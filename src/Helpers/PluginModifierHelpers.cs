@@ -11,9 +11,9 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
     {
         /// <summary>
         /// Flattens each root item into one or more Items, so the output count can exceed
-        /// order.Items.
+        /// order.Items. An order that was not found gives no Items.
         /// </summary>
-        internal static IEnumerable<Item> GetOrderItems(IOrder order) => order.Items.SelectMany(CreateOrderItems);
+        internal static IEnumerable<Item> GetOrderItems(IOrder order) => order?.Items.SelectMany(CreateOrderItems) ?? Enumerable.Empty<Item>();
         /// <summary>
         /// Products and services give one Item each. Compound items give a primary Item, plus a
         /// secondary one when SecondaryComponent is set. Any other item type throws
@@ -73,15 +73,15 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
         {
             var comp = compoundItem.PrimaryComponent;
             var mods = comp.Modifiers
+                .Concat(compoundItem.CommonModifiers)
                 .Where(x => x.Product.OuterEconomicActivityNomenclatureCode != null && x.CommodityMark != null &&
                         x.Product.Price == 0 && x.Product.OuterEconomicActivityNomenclatureCode.IsMarked)
-                .Concat(compoundItem.CommonModifiers)
                 .SelectMany(CreateModifier)
                 .ToList();
 
-            // Keyed by the component product's Id, whereas product and service items use the order
-            // item Id.
-            return CreateItem(comp.Product.Id, mods);
+            // Keyed by the order item Id, as product and service items are, so a sale of the
+            // compound item finds its marks.
+            return CreateItem(compoundItem.Id, mods);
         }
 
         private static Item CreateModBeCompoundSecondaryItem(IOrderCompoundItem compoundItem)
