@@ -40,10 +40,6 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Storage {
             }
         }
 
-        private DataContext GetDataContext() {
-            return new DataContext(new SqlCeConnection(_connectionString));
-        }
-
         private DataContext GetDataContext(SqlCeConnection connection) {
             if (connection == null) {
                 throw new ArgumentNullException(nameof(connection));
@@ -76,13 +72,15 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Storage {
         private string SubFolderName => GetType().Assembly.GetName().Name;
 
         public void InsertOrUpdate(TaxEntity taxEntity) {
-            using (var db = GetDataContext()) {
+            using (var connection = new SqlCeConnection(_connectionString))
+            using (var db = GetDataContext(connection)) {
                 db.InsertOrUpdate(taxEntity);
             }
         }
 
         public TaxEntity TryGetTaxEntity() {
-            using (var db = GetDataContext()) {
+            using (var connection = new SqlCeConnection(_connectionString))
+            using (var db = GetDataContext(connection)) {
                 return db.TryGetTaxEntity();
             }
         }
@@ -106,7 +104,8 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Storage {
         private void RecreateDatabaseAndTryRestoreDatabaseData() {
             _log.Info("Started restoring DB");
             
-            using (var db = GetDataContext(new SqlCeConnection(_connectionString))) {
+            using (var connection = new SqlCeConnection(_connectionString))
+            using (var db = GetDataContext(connection)) {
                 _log.Info("Creating clean DB");
                 // The connection is closed before DeleteDatabase and CreateDatabase, which work on
                 // the file itself.
