@@ -133,13 +133,9 @@ namespace CheckBoxCashRegisterUA.Tests
         {
             var register = StartWithShift();
             var order = AddOrder();
-            var markedModifier = new OrderModifierItem
-            {
-                CommodityMark = "MOD-MARK",
-                Product = new Product { Price = 0, OuterEconomicActivityNomenclatureCode = new NomenclatureCode { IsMarked = true } }
-            };
-            var productItem = new OrderProductItem { AssignedModifiers = { markedModifier } };
             var markedFree = new Product { Price = 0, OuterEconomicActivityNomenclatureCode = new NomenclatureCode { IsMarked = true } };
+            var markedModifier = new OrderModifierItem { CommodityMark = "MOD-MARK", Product = markedFree };
+            var productItem = new OrderProductItem { AssignedModifiers = { markedModifier } };
             var pizza = new OrderCompoundItem
             {
                 PrimaryComponent = new CompoundItemComponent { Product = new Product(), Modifiers = { new OrderModifierItem { CommodityMark = "HALF-MARK", Product = markedFree } } },
