@@ -138,7 +138,7 @@ namespace CheckBoxCashRegisterUA.Tests
             };
             var parsed = new BankDataParserFactory().CreateParser().Parse(slip);
 
-            var card = PaymentCard.CreateNewBeParsedData(150m, parsed, out var error);
+            var card = PaymentCard.CreateFromParsedData(150m, parsed, out var error);
             Assert.Equal(string.Empty, error);
             Assert.Equal(12.5, card.CommissionAmount);
             Assert.Equal(new[] { "T-77", "ACQ-1", "Оплата", "4111****1111", "VISA", "A1B2", "123456789012" },
@@ -146,9 +146,9 @@ namespace CheckBoxCashRegisterUA.Tests
             Assert.Equal(150m, card.PaymentAmount);
 
             slip.Remove("RRN:");
-            Assert.Null(PaymentCard.CreateNewBeParsedData(150m, new BankDataParserFactory().CreateParser().Parse(slip), out error));
+            Assert.Null(PaymentCard.CreateFromParsedData(150m, new BankDataParserFactory().CreateParser().Parse(slip), out error));
             Assert.Equal("ERROR: " + Language.UnableCreateTransaction, error);
-            Assert.Null(PaymentCard.CreateNewBeParsedData(150m, null, out error));
+            Assert.Null(PaymentCard.CreateFromParsedData(150m, null, out error));
             Assert.Equal("ERROR: " + Language.UnableCreateTransaction, error);
         }
 

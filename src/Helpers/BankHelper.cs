@@ -74,7 +74,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
         {
             var parsedResult = GetParsedData(expirenzaTextAfterCheque);
 
-            var result = PaymentCard.CreateNewBeParsedData(sum, parsedResult, out string resultString);
+            var result = PaymentCard.CreateFromParsedData(sum, parsedResult, out string resultString);
 
             _log.FinishMethod("paymentCard is", result);
 

@@ -32,11 +32,11 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             var compoundItem = orderItem as IOrderCompoundItem;
             if (compoundItem != null)
             {
-                yield return CreateModBePrimaryItem(compoundItem);
+                yield return CreateCompoundPrimaryItem(compoundItem);
 
                 if (compoundItem.SecondaryComponent != null)
                 {
-                    yield return CreateModBeCompoundSecondaryItem(compoundItem);
+                    yield return CreateCompoundSecondaryItem(compoundItem);
                 }
 
                 yield break;
@@ -45,7 +45,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             var serviceItem = orderItem as IOrderServiceItem;
             if (serviceItem != null)
             {
-                yield return CreateModBeServiceItem(serviceItem);
+                yield return CreateServiceItem(serviceItem);
                 yield break;
             }
             else
@@ -69,7 +69,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             return CreateItem(productItem.Id, mods);
         }
 
-        private static Item CreateModBePrimaryItem(IOrderCompoundItem compoundItem)
+        private static Item CreateCompoundPrimaryItem(IOrderCompoundItem compoundItem)
         {
             var comp = compoundItem.PrimaryComponent;
             var mods = comp.Modifiers
@@ -84,7 +84,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             return CreateItem(compoundItem.Id, mods);
         }
 
-        private static Item CreateModBeCompoundSecondaryItem(IOrderCompoundItem compoundItem)
+        private static Item CreateCompoundSecondaryItem(IOrderCompoundItem compoundItem)
         {
             var comp = compoundItem.SecondaryComponent;
             var mods = comp.Modifiers
@@ -95,7 +95,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             return CreateItem(comp.Product.Id, mods);
         }
 
-        private static Item CreateModBeServiceItem(IOrderServiceItem serviceItem)
+        private static Item CreateServiceItem(IOrderServiceItem serviceItem)
         {
             // Services never carry modifier marks.
             return CreateItem(serviceItem.Id, new List<Modifier>());

@@ -74,7 +74,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
         /// Returns null with an "ERROR: " message when parsed is null or the string check fails. On
         /// success error stays empty.
         /// </summary>
-        internal static PaymentCard CreateNewBeParsedData(decimal? sum, ParsedData parsed, out string error)
+        internal static PaymentCard CreateFromParsedData(decimal? sum, ParsedData parsed, out string error)
         {
             error = string.Empty;
             if (parsed == null)
