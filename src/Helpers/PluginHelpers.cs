@@ -20,12 +20,12 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
         /// <summary>
         /// Для расширения ILog методом Debug 
         /// </summary>
-        public static void Debug(this ILog log, object data, [CallerMemberName] string ClassName = "", [CallerLineNumber] long LineNumber = 0, [CallerFilePath] string filename = "")
+        public static void Debug(this ILog log, object data, [CallerMemberName] string memberName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string fileName = "")
         {
             // Reference loops are ignored, so objects with back-references still serialize instead
             // of throwing.
-            var data_str = JsonConvert.SerializeObject(data, jsonSerializerSettings);
-            Debug(log, $"{ClassName} (file:{ Path.GetFileName(filename)} , line {LineNumber}) ::\n{data_str}");
+            var dataText = JsonConvert.SerializeObject(data, jsonSerializerSettings);
+            Debug(log, $"{memberName} (file:{ Path.GetFileName(fileName)} , line {lineNumber}) ::\n{dataText}");
         }
         /// <summary>
         /// Для расширения ILog методом Debug 
@@ -67,29 +67,29 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
         /// </summary>
         public static T WatchTimer<T>(Func<T> func)
         {
-            string MethodName = GetMethodName(func.GetMethodInfo().Name);
-            var imer = new Stopwatch();
-            imer.Start();
+            string methodName = GetMethodName(func.GetMethodInfo().Name);
+            var timer = new Stopwatch();
+            timer.Start();
             T data = func();
-            imer.Stop();
+            timer.Stop();
             // Formats as minutes:seconds.milliseconds, so 75.5 seconds prints as 1:15.500.
-            PluginContext.Log.Info($"{MethodName} :: Execution time (mins) : {imer.Elapsed:m\\:ss\\.fff}");
+            PluginContext.Log.Info($"{methodName} :: Execution time (mins) : {timer.Elapsed:m\\:ss\\.fff}");
             return data;
         }
         public static void WatchTimer(Action func)
         {
-            string MethodName = GetMethodName(func.GetMethodInfo().Name);
-            var imer = new Stopwatch();
-            imer.Start();
+            string methodName = GetMethodName(func.GetMethodInfo().Name);
+            var timer = new Stopwatch();
+            timer.Start();
             func();
-            imer.Stop();
-            PluginContext.Log.Info($"{MethodName} :: Execution time (mins) : {imer.Elapsed:m\\:ss\\.fff}");
+            timer.Stop();
+            PluginContext.Log.Info($"{methodName} :: Execution time (mins) : {timer.Elapsed:m\\:ss\\.fff}");
         }
         public static string FormatText(string line)
         {
             // Removes tags that start with a letter or slash, then trims only the trailing
             // whitespace.
-            return Regex.Replace(line.ToString(), @"<[a-zA-Z/].*?>", String.Empty).TrimEnd();
+            return Regex.Replace(line, @"<[a-zA-Z/].*?>", String.Empty).TrimEnd();
         }
         private static XElement GetTextLine(string name, string value)
         {
@@ -105,15 +105,15 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             var order = PluginContext.Operations.TryGetOrderById(orderId);
             if (order != null)
             {
-                string oedata = order.TryGetOrderExternalDataByKey("fiscalData");
-                if (oedata != null)
+                string fiscalData = order.TryGetOrderExternalDataByKey("fiscalData");
+                if (fiscalData != null)
                 {
                     textAfterCheque = new XElement("doc");
                     try
                     {
                         // A JSON "null" yields a null array, and the foreach then throws; the
                         // empty catch absorbs this too.
-                        var rows = JsonConvert.DeserializeObject<FiscalDataRow[]>(oedata);
+                        var rows = JsonConvert.DeserializeObject<FiscalDataRow[]>(fiscalData);
                         foreach (FiscalDataRow row in rows)
                         {
                             textAfterCheque.Add(GetTextLine(row.Key, row.Value));
