@@ -74,7 +74,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
         {
             var parsedResult = GetParsedData(expirenzaTextAfterCheque);
 
-            var result = PaymentCard.CreateFromParsedData(sum, parsedResult, out string resultString);
+            var result = PaymentCard.CreateFromParsedData(sum, parsedResult, out _);
 
             _log.FinishMethod("paymentCard is", result);
 
@@ -117,10 +117,8 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
                 // A separator at position 0 or 1 leaves too short a key and the line is skipped.
                 if (index >= 2)
                 {
-                    string[] splitedString = new string[] { finalValue.Substring(0, index + 1), finalValue.Substring(index + 1) };
-
-                    var key = splitedString[0].Trim();
-                    var value = splitedString[1].Trim();
+                    var key = finalValue.Substring(0, index + 1).Trim();
+                    var value = finalValue.Substring(index + 1).Trim();
 
                     // A repeated key overwrites the earlier value, so the last matching slip line
                     // wins.

@@ -24,11 +24,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Mapping {
                 kvp => kvp.Value
             );
 
-            var com = GetValueFromRawData(normalizedRawData, "Com");
-            var newCom = TryGetValue(com);
-            
+            var commission = ParseCommission(GetValueFromRawData(normalizedRawData, "Com"));
+
             return ParsedData.CreateNew(
-                newCom,
+                commission,
                 GetValueFromRawData(normalizedRawData, "IdEkv"),
                 GetValueFromRawData(normalizedRawData, "IdTerm"),
                 GetValueFromRawData(normalizedRawData, "Oper"),
@@ -60,14 +59,14 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Mapping {
         /// 12.5. A comma decimal such as "12,50" becomes 1250, a minus sign is dropped, and "1.2.3"
         /// or an empty string gives 0.
         /// </summary>
-        private double TryGetValue(string com) {
-            var currentIndex = new string(com.Where(c => char.IsDigit(c) || c == '.').ToArray());
+        private double ParseCommission(string commission) {
+            var digits = new string(commission.Where(c => char.IsDigit(c) || c == '.').ToArray());
 
-            if (currentIndex.EndsWith(".")) {
-                currentIndex = currentIndex.TrimEnd('.');
+            if (digits.EndsWith(".")) {
+                digits = digits.TrimEnd('.');
             }
 
-            return double.TryParse(currentIndex, NumberStyles.Any, CultureInfo.InvariantCulture, out var n) ? n : 0;
+            return double.TryParse(digits, NumberStyles.Any, CultureInfo.InvariantCulture, out var n) ? n : 0;
         }
     }
 }
