@@ -41,15 +41,9 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
         private const string NO_ERRORS = "";
 
-        private const int DEFAULT_BANK_CARD = 1;
-
         private const int DefaultPaymentType = 1;
 
         private const string _searchWord = "Чек №";
-
-        #endregion
-
-        #region Constants
 
         private const int DefaultBaudRate = 115_200;
 
@@ -66,7 +60,6 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         /// replaces it for all of them.
         /// </summary>
         private static dynamic FP; // COM-объект драйвера ФР
-        private Type FPType;
 
         private readonly Guid deviceId;
 
@@ -78,7 +71,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
         private readonly FiscalChequeButtonHelper _fiscalChequeButtonHelper;
 
-        private const string DeviceFriendlyName = "CheckBox CashRegister (UA)";
+        private const string DeviceFriendlyName = CheckBoxFactory.CashRegisterName;
 
         private State state;
         private bool isLanConnection;
@@ -207,7 +200,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 // Сохраняем номер предоплаты, чтобы в последующем была возможность сделать возврат.
                 if (chequeTask.PrepaymentIds.Any() && !chequeTask.IsRefund)
                 {
-                    PluginContext.Operations.AddOrUpdateCustomData($"PrepaymentPastNumber{chequeTask.PrepaymentIds.FirstOrDefault()}", $"{chequeTask.OrderNumber}"); ;
+                    PluginContext.Operations.AddOrUpdateCustomData($"{PrintHelpers.KeyPrepaymentPastNumber}{chequeTask.PrepaymentIds.FirstOrDefault()}", $"{chequeTask.OrderNumber}");
                 }
 
                 EndFiscalOperation();
@@ -406,7 +399,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
             if (errors == NO_ERRORS)
                 return true;
 
-            errors = errors.Insert(0, errors = Language.FaildeToGetTaxRatesForItems + "\n");
+            errors = errors.Insert(0, Language.FaildeToGetTaxRatesForItems + "\n");
             errors += Language.NoDefaultTax;
 
             return false;
@@ -909,8 +902,6 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
         public void Start()
         {
-            int ipPort = CheckBoxCashRegister.DefaultIpPort;
-
             PluginHelpers.Debug(PluginContext.Log, "CheckBox.Start :: started.");
             PluginContext.Log.InfoFormat("Device: '{0} ({1})' was started", this.DeviceName, this.deviceId);
 
@@ -920,13 +911,13 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
             if (string.IsNullOrEmpty(this.CheckBoxSettings.IpAddressSetting?.Value)) // если папрметр отсутствует создаем вызываем по умолчанию
             {
-                this.CheckBoxSettings.IpAddressSetting.Value = CheckBoxCashRegister.DefaultLocalIpAddress;
+                this.CheckBoxSettings.IpAddressSetting.Value = DefaultLocalIpAddress;
             }
             // A missing or zero port falls back to 13000, and a missing IP falls back to the
             // loopback address, so a fresh configuration still connects to a local driver service.
             if (this.CheckBoxSettings.IpPortSettings.Value == null || this.CheckBoxSettings.IpPortSettings.Value == 0m)// если нет таке папрметр вызываем по умолчанию
             {
-                this.CheckBoxSettings.IpPortSettings.Value = ipPort;
+                this.CheckBoxSettings.IpPortSettings.Value = DefaultIpPort;
             }
 
             this.isLanConnection =
@@ -941,16 +932,15 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
             if (!int.TryParse(CheckBoxSettings.ListBaudRateSetting?.Values?.FirstOrDefault(
                 x => x.IsDefault)?.Label, out this.baudRate))
             {
-                baudRate = CheckBoxCashRegister.DefaultBaudRate;
+                baudRate = DefaultBaudRate;
             }
 
             // создаем com объект "Checkbox.FiscalPrinter"
             try
             {
-                FPType = Type.GetTypeFromProgID(CheckBoxCashRegister.progID);
                 // Until this succeeds the state stays Error, so CheckStarted rejects every fiscal
                 // command.
-                CheckBoxCashRegister.FP = Activator.CreateInstance(FPType);
+                FP = Activator.CreateInstance(Type.GetTypeFromProgID(progID));
 
                 state = State.Started;
 
@@ -973,7 +963,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         {
             PluginHelpers.Debug(PluginContext.Log, "CheckBox.Stop :: started.");
 
-            if (CheckBoxCashRegister.FP != null)
+            if (FP != null)
                 FP.closePort();
             PluginContext.Log.InfoFormat("Device: '{0} ({1})' was stopped", DeviceName, deviceId);
 
@@ -1003,7 +993,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
         public Guid DeviceId => deviceId;
 
-        public string DeviceName => CheckBoxCashRegister.DeviceFriendlyName;
+        public string DeviceName => DeviceFriendlyName;
 
         #region Methods
 
@@ -1034,8 +1024,6 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
             PluginContext.Log.InfoFormat("Device: '{0} ({1})'. BillCheque.", DeviceName, deviceId);
             return GetCashRegisterData();
         }
-
-        private string StoragePath => PluginContext.Integration.GetDataStorageDirectoryPath();
 
         public CashRegisterStatus GetCashRegisterStatus(GetCashRegisterStatusTask task)
         {
@@ -1114,10 +1102,6 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                         case "bell":
                             break;
                         case "barcode":
-                            if (!tagAttributes.TryGetValue("data", out string data))
-                            {
-                                data = lineText;
-                            }
                             // Barcode, QR code and logo tags are printed as their plain inner
                             // text.
                             ExecuteCommand(() => FP.printText(lineText));
@@ -1126,10 +1110,6 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                             ExecuteCommand(() => FP.printText(lineText));
                             break;
                         case "logo":
-                            if (!tagAttributes.TryGetValue("data", out string d))
-                            {
-                                d = lineText;
-                            }
                             ExecuteCommand(() => FP.printText(lineText));
                             break;
                         //в API отсутствует печать текста с нужным шрифтом. Исходя из этого, по умолчанию печатается с Font0
@@ -1244,7 +1224,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
                 // The error code in the exception is LastError as read above, or 0 if that read
                 // failed.
-                throw new DeviceException(lastError, string.Format("Команда не выполнена. {0}", (object)lastErrorText));
+                throw new DeviceException(lastError, string.Format("Команда не выполнена. {0}", lastErrorText));
             }
 
             PluginHelpers.Debug(PluginContext.Log, "CheckBox.ExecuteCommand (" + actionName + ") :: finished");
