@@ -92,10 +92,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         /// <summary>
         /// BankCardType
         /// </summary>
-        public static readonly DeviceStringSetting DefaultBankCardWitDetails = new DeviceStringSetting
+        public static readonly DeviceStringSetting DefaultBankCardWithDetails = new DeviceStringSetting
         {
             Name = "BankCardWitDetails",
-            Label = (Language.PaymentTypeWithDetails)?? "<BankCardType>",
+            Label = Language.PaymentTypeWithDetails ?? "<BankCardType>",
             Value = String.Empty,
             MaxLength = 500
         };

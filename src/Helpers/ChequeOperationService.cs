@@ -12,7 +12,7 @@ using Brarovo.Front.Api.UI;
 
 namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
 {
-    internal partial class ChequeOperationService
+    internal class ChequeOperationService
     {
         internal const string EmailPattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
         /// <summary>
@@ -43,12 +43,12 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             {
                 switch (DialogResult.ChequeDeliveryType)
                 {
-                    case CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.SendToPhone:
+                    case ChequeDeliveryType.SendToPhone:
                         // FP is dynamic, so a missing member or a non-int return surfaces only at
                         // run time and is caught below as a failure (-1).
                         hasResult = FP.SetPhone(DialogResult.Result);
                         break;
-                    case CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.SendToEmail:
+                    case ChequeDeliveryType.SendToEmail:
                         hasResult = FP.SetEmail(DialogResult.Result);
                         break;
                     default:
@@ -73,7 +73,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
         {
             PluginContext.Log.DebugInfo($"Start:: CheckOutput is", checkOutput);
 
-            if (checkOutput == CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.PrintReceipt)
+            if (checkOutput == ChequeDeliveryType.PrintReceipt)
             {
                 PluginContext.Log.DebugWarn($"checkBoxSettings.DeviceCheckOutputSetting.Values is", checkOutput);
                 return false;
@@ -87,16 +87,16 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             PreviousStateChequeDeliveryType = checkOutput;
             switch (checkOutput)
             {
-                case CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.SendToPhone:
+                case ChequeDeliveryType.SendToPhone:
                     return HandlePhoneNumberInput(vm, client);
 
-                case CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.SendToEmail:
+                case ChequeDeliveryType.SendToEmail:
                     return HandleEmailNumberInput(vm, client);
 
-                case CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.CancelledByClient:
+                case ChequeDeliveryType.CancelledByClient:
                     return string.Empty;
 
-                case CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.PrintReceipt:
+                case ChequeDeliveryType.PrintReceipt:
                     return string.Empty;
 
                 default:
@@ -118,8 +118,8 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             // the fallback. For print or cancel the result is always empty.
             var data = PreviousStateChequeDeliveryType switch
             {
-                CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.SendToPhone => client?.Phones.FirstOrDefault()?.Value ?? (order as IDeliveryOrder)?.Phone,
-                CheckBoxCashRegisterUA.Enums.ChequeDeliveryType.SendToEmail => client?.Emails.FirstOrDefault()?.Value ?? (order as IDeliveryOrder)?.Email,
+                ChequeDeliveryType.SendToPhone => client?.Phones.FirstOrDefault()?.Value ?? (order as IDeliveryOrder)?.Phone,
+                ChequeDeliveryType.SendToEmail => client?.Emails.FirstOrDefault()?.Value ?? (order as IDeliveryOrder)?.Email,
                 _ => null,
             };
             if (data == null)
@@ -206,7 +206,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
 
         private static string CheckInputResult(string inputResult)
         {
-            if (inputResult == null || String.IsNullOrEmpty(inputResult))
+            if (string.IsNullOrEmpty(inputResult))
             {
                 return string.Empty;
             }

@@ -67,9 +67,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
 
             ButtonId = buttonId;
             ButtonObj = buttonObj;
-            // InitDefault already stores the default result in DialogResult; this assignment
-            // writes the same value again.
-            _chequeOperationService.DialogResult = InitDefault();
+            InitDefault();
         }
 
         private void ProcessFiscalChequeButtonCallback(
@@ -138,7 +136,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
                         { ChequeDeliveryType.SendToPhone, Language.LabelSettingValuePhone },
                         { ChequeDeliveryType.SendToEmail, Language.LabelSettingValueEmail }
                     }.Values
-                    .Select(x => x).ToList();
+                    .ToList();
 
                 var result = vm.ShowChooserPopup(Language.Select, valuesList, _canceledByTheClient);
 

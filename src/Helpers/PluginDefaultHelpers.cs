@@ -37,8 +37,8 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
                 baudrates.Add(new DeviceCustomEnumSettingValue()
                 {
                     IsDefault = baudrate.Equals("115200"),
-                    Label = baudrate ?? "",
-                    Name = baudrate ?? ""
+                    Label = baudrate,
+                    Name = baudrate
                 });
             }
             return baudrates;

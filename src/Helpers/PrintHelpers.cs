@@ -4,7 +4,6 @@ using Brarovo.Front.Api.Data.Print;
 using Brarovo.Front.Api.CheckBoxCashRegisterUA.Resources;
 using System;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Xml.Linq;
 
 namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
