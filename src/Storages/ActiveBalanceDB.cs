@@ -36,7 +36,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Storages
         /// <summary>
         /// Parameterless constructor used by Entity Framework to materialize rows.
         /// </summary>
-        protected ActiveBalanceDB()
+        private ActiveBalanceDB()
         {
         }
 
