@@ -20,7 +20,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
 
         internal CheckBoxHttpClient()
         {            
-            PluginContext.Log.InfoFormat($"Initializing  CheckBoxHttpClient http client...");
+            PluginContext.Log.InfoFormat("Initializing  CheckBoxHttpClient http client...");
             // The shared client is set up once: after its first request HttpClient rejects changes
             // to BaseAddress and Timeout.
             if (HttpClient.BaseAddress == null)
@@ -30,7 +30,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 HttpClient.DefaultRequestHeaders.Add("Accept", "application/json; charset=utf-8");
                 HttpClient.DefaultRequestHeaders.Add("X-License-Key", Token);
             }
-            PluginContext.Log.InfoFormat($"CheckBoxHttpClient initialized");
+            PluginContext.Log.InfoFormat("CheckBoxHttpClient initialized");
         }
 
         internal async System.Threading.Tasks.Task<IEnumerable<FiscalRegisterTax>> GetTaxesAsync(string controllerName)

@@ -36,7 +36,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         {
             // Runs first so that everything built below, including localized setting labels, uses
             // the terminal's culture.
-            ReinitializeCultureSubscribe();
+            ReinitializeCulture();
 
             subscriptions = new List<IDisposable>();
 
@@ -68,7 +68,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 subscriptions.Add(PluginContext.Operations
                     .RegisterCashRegisterFactory(checkBoxFactory));
                 subscriptions.Add(PluginContext.Notifications.CurrentCultureChanged
-                    .Subscribe(x => ReinitializeCultureSubscribe(x.Item1, x.Item2)));
+                    .Subscribe(x => ReinitializeCulture(x.Item1, x.Item2)));
                 subscriptions.Add(_fiscalChequeButtonHelper
                     .ButtonObj);
             }
@@ -94,7 +94,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
         /// With no arguments, the culture is read from the host terminal settings. Setting the
         /// thread defaults too makes threads started later use the same culture.
         /// </summary>
-        private void ReinitializeCultureSubscribe(CultureInfo culture = null, CultureInfo uiCulture = null)
+        private void ReinitializeCulture(CultureInfo culture = null, CultureInfo uiCulture = null)
         {
             if (culture is null && uiCulture is null)
             {

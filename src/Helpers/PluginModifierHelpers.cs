@@ -106,9 +106,9 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             yield return new Modifier(mod.Id, mod.CommodityMark);
         }
 
-        private static Item CreateItem(Guid productId, List<Modifier> mod)
+        private static Item CreateItem(Guid productId, List<Modifier> modifiers)
         {
-            return new Item(productId, mod);
+            return new Item(productId, modifiers);
         }
     }
 }

@@ -82,14 +82,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
                 return ReturnError(out error);
             }
 
-            // A missing sum becomes 0 rather than an error.
-            decimal sumResult = default;
-            if (sum.HasValue)
-            {
-                sumResult = sum.Value;
-            }
-
-            // Com is not part of this check.
+            // Com is not part of this check. A missing sum becomes 0 rather than an error.
             return !StringExtension.IsNull(
                 parsed.IdEkv,
                 parsed.IdTerm,
@@ -98,7 +91,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Models
                 parsed.Plat,
                 parsed.Avtor,
                 parsed.Rrn)
-                ? CreateNew(sumResult, parsed.Com, parsed.IdEkv, parsed.IdTerm, parsed.Oper, parsed.Epz, parsed.Plat, parsed.Avtor, parsed.Rrn)
+                ? CreateNew(sum.GetValueOrDefault(), parsed.Com, parsed.IdEkv, parsed.IdTerm, parsed.Oper, parsed.Epz, parsed.Plat, parsed.Avtor, parsed.Rrn)
                 : ReturnError(out error);
         }
 
