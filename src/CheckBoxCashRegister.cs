@@ -354,7 +354,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 if (!string.IsNullOrEmpty(sale.TaricCode))
                 {
                     PluginHelpers.Debug(PluginContext.Log,
-                        $"UKTZED (TaricCode) '{sale.TaricCode}' " + ((bool)FP.addUktzed(sale.TaricCode) ? "" : "not ") + $"added.");
+                        $"UKTZED (TaricCode) '{sale.TaricCode}' " + ((bool)FP.addUktzed(sale.TaricCode) ? "" : "not ") + "added.");
                 }
 
                 // A non-numeric tax id leaves the tax group at 0.

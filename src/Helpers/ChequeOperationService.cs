@@ -52,14 +52,14 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
                         hasResult = FP.SetEmail(DialogResult.Result);
                         break;
                     default:
-                        PluginContext.Log.DebugWarn($"switch => default CheckOutput is", DialogResult.Result);
+                        PluginContext.Log.DebugWarn("switch => default CheckOutput is", DialogResult.Result);
                         hasResult = -1;
                         break;
                 }
             }
             catch (Exception ex)
             {
-                PluginContext.Log.DebugError($"Failed send:", ex);
+                PluginContext.Log.DebugError("Failed send:", ex);
                 hasResult = -1;
             }
             PluginContext.Log.Info($"{nameof(ProcessFiscalChequeOutput)}: hasResult is: {hasResult}\n,{JsonConvert.SerializeObject(DialogResult)} ");
@@ -71,11 +71,11 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
         /// </summary>
         internal bool ValidateChequeDeliveryType(IOrder order, IClient client, ChequeDeliveryType checkOutput)
         {
-            PluginContext.Log.DebugInfo($"Start:: CheckOutput is", checkOutput);
+            PluginContext.Log.DebugInfo("Start:: CheckOutput is", checkOutput);
 
             if (checkOutput == ChequeDeliveryType.PrintReceipt)
             {
-                PluginContext.Log.DebugWarn($"checkBoxSettings.DeviceCheckOutputSetting.Values is", checkOutput);
+                PluginContext.Log.DebugWarn("checkBoxSettings.DeviceCheckOutputSetting.Values is", checkOutput);
                 return false;
             }
             return Validate(order, client);
@@ -103,7 +103,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
                     PluginContext.Log.DebugError("selectedOutputType is", checkOutput);
                     // Any delivery type without a case here is rejected instead of returning an
                     // empty contact.
-                    throw new Exception($"selectedOutputType not the right");
+                    throw new Exception("selectedOutputType not the right");
             }
         }
 
@@ -154,11 +154,11 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
                 }
 
                 result = finalResult;
-                PluginContext.Log.DebugInfo($"Finished: result is true: ResultKeyboardDialog is", result);
+                PluginContext.Log.DebugInfo("Finished: result is true: ResultKeyboardDialog is", result);
                 return true;
             }
             result = string.Empty;
-            PluginContext.Log.DebugError($"Finished: result is false", result);
+            PluginContext.Log.DebugError("Finished: result is false", result);
             return false;
         }
 
@@ -169,10 +169,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             // are the only sources of a contact.
             if (client == null && order is not IDeliveryOrder)
             {
-                PluginContext.Log.DebugWarn($"Finished: client is null && order is not IDeliveryOrder");
+                PluginContext.Log.DebugWarn("Finished: client is null && order is not IDeliveryOrder");
                 return false;
             }
-            PluginContext.Log.DebugInfo($"Finished: result is true");
+            PluginContext.Log.DebugInfo("Finished: result is true");
             return true;
         }
 

@@ -93,7 +93,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Storages
         public ActiveBalanceDB GetActiveBalanceById(Guid cashRegisterId)
         {
             // Logged outside the lock, so this entry appears even while another call holds it.
-            this._log.StartMethod($"cashRegisterId", cashRegisterId);
+            this._log.StartMethod("cashRegisterId", cashRegisterId);
             lock (this._lock)
             {
                 this._log.StartMethod();
