@@ -2,12 +2,10 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Storages
 {
     using Newtonsoft.Json;
     using System.ComponentModel.DataAnnotations;
-    using System.Data.Linq.Mapping;
 
     /// <summary>
     /// Single-row store for the raw tax response string.
     /// </summary>
-    [Table(Name = nameof(TaxEntity))]
     internal class TaxEntity
     {
         [JsonConstructor]
@@ -29,7 +27,6 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Storages
         /// <summary>
         /// May be null; holds the response text exactly as given.
         /// </summary>
-        [Column(CanBeNull = true)]
         public string Response { get; set; }
 
         internal static TaxEntity Create(string response) => new TaxEntity(response);
