@@ -325,7 +325,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
             return cardName.EqualsCards(checkBoxCards);
         }
 
-        private void ProceedSales(List<ChequeSale> sales, Guid ChequeTaskOrderId)
+        private void ProceedSales(List<ChequeSale> sales, Guid chequeTaskOrderId)
         {
             string errors;
             // Every item is checked for a tax id before the first item is printed. The error
@@ -349,7 +349,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA
                 // Extra sale data and the UKTZED code are sent before printRecItem, so they apply
                 // to the item that follows.
                 if (sale.UkraineChequeSaleData != null)
-                    PluginUkraineChequeSaleDataHelpers.PrintSaleData(FP, sale, ChequeTaskOrderId);
+                    PluginUkraineChequeSaleDataHelpers.PrintSaleData(FP, sale, chequeTaskOrderId);
 
                 if (!string.IsNullOrEmpty(sale.TaricCode))
                 {

@@ -8,7 +8,7 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
     internal static class PluginUkraineChequeSaleDataHelpers
     {
         private static readonly ILog _log = PluginContext.Log;
-        internal static void PrintSaleData(dynamic FP, ChequeSale sale, Guid ChequeTaskOrderId)
+        internal static void PrintSaleData(dynamic FP, ChequeSale sale, Guid chequeTaskOrderId)
         {
             _log.StartMethod();
             // The container barcode is sent first, and only when it is non-empty.
@@ -27,21 +27,21 @@ namespace Brarovo.Front.Api.CheckBoxCashRegisterUA.Helpers
             }
             // Only the first order item id of the sale is used to find modifier marks; a null sale
             // passes Guid.Empty.
-            PrintExciseBarcode(FP, ChequeTaskOrderId, sale != null ? sale.OrderItemIds.FirstOrDefault() : Guid.Empty);
+            PrintExciseBarcode(FP, chequeTaskOrderId, sale != null ? sale.OrderItemIds.FirstOrDefault() : Guid.Empty);
             _log.FinishMethod();
         }
 
-        private static void PrintExciseBarcode(dynamic FP, Guid ChequeTaskOrderId, Guid orderItemId)
+        private static void PrintExciseBarcode(dynamic FP, Guid chequeTaskOrderId, Guid orderItemId)
         {
             // The item is matched by comparing ProductId with an order item id; when nothing
             // matches, the method returns without sending anything.
-            var item = PluginModifierHelpers.GetOrderItems(PluginContext.Operations.TryGetOrderById(ChequeTaskOrderId)).FirstOrDefault(x => x.ProductId == orderItemId);
+            var item = PluginModifierHelpers.GetOrderItems(PluginContext.Operations.TryGetOrderById(chequeTaskOrderId)).FirstOrDefault(x => x.ProductId == orderItemId);
             if (item.Modifiers == null)
                 return;
-            foreach (var mods in item.Modifiers)
+            foreach (var modifier in item.Modifiers)
             {
-                _log.DebugInfo("FP.addExciseBarcode(" + mods.Mark + ")");
-                FP.addExciseBarcode(mods.Mark);
+                _log.DebugInfo("FP.addExciseBarcode(" + modifier.Mark + ")");
+                FP.addExciseBarcode(modifier.Mark);
             }
         }
     }
